@@ -98,7 +98,7 @@ namespace RaceToLand.Tests
             lander.Components.AddComponent(new LanderCollisionComponent());
             new T2DAnimatedSprite().Mount(lander);
             db.Register(lander);
-            db.Register(new T2DSceneObject { Name = "ExplosionTemplate", IsTemplate = true });
+            db.Register(new T2DSceneObject { Name = "ExplosionTemplate", IsTemplate = true, ObjectType = db.GetObjectType("Explosion") });
 
             Add(new T2DSceneObject { Name = "Pad", Position = new Vector2(0, 30), Size = new Vector2(10, 2), ObjectType = db.GetObjectType("LandingBlock") }, new LandingPadComponent { PadValue = 20 });
             Add(new T2DSceneObject { Name = "Ground", Position = new Vector2(0, 36), Size = new Vector2(100, 4), ObjectType = db.GetObjectType("Planet") });
