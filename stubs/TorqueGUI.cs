@@ -185,11 +185,6 @@ namespace GarageGames.Torque.GUI
 
         public GUIControl LetterBoxControl { get; set; }
 
-        internal GUIControl ContentControl
-        {
-            get { return _contentControl; }
-        }
-
         public void SetContentControl(GUIControl control)
         {
             _contentControl = control;

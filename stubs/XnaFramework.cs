@@ -109,7 +109,6 @@ namespace Microsoft.Xna.Framework.Audio
 {
     public enum AudioStopOptions
     {
-        AsAuthored,
         Immediate
     }
 
@@ -131,22 +130,15 @@ namespace Microsoft.Xna.Framework.Audio
         }
     }
 
-    /// <summary>
-    /// Hands out cues by name and keeps each one it handed out, so a host can tell what sounded.
-    /// </summary>
     public class SoundBank
     {
-        internal readonly List<Cue> Cues = new List<Cue>();
-
         public SoundBank(AudioEngine audioEngine, string soundBankFile)
         {
         }
 
         public Cue GetCue(string name)
         {
-            Cue cue = new Cue(name);
-            Cues.Add(cue);
-            return cue;
+            return new Cue();
         }
     }
 
@@ -155,12 +147,9 @@ namespace Microsoft.Xna.Framework.Audio
     /// </summary>
     public class Cue
     {
-        internal Cue(string name)
+        internal Cue()
         {
-            Name = name;
         }
-
-        internal string Name { get; }
 
         public bool IsPlaying { get; private set; }
 

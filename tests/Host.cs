@@ -209,7 +209,7 @@ namespace RaceToLand.Tests
         public static List<GUIText> Texts()
         {
             List<GUIText> texts = new List<GUIText>();
-            Collect(GUICanvas.Instance.ContentControl, texts);
+            Collect(GUICanvas.Instance.FindObject<GUISceneview>(true), texts);
             return texts;
         }
 
@@ -225,15 +225,17 @@ namespace RaceToLand.Tests
             }
         }
 
-        public static List<Cue> Cues(this Game game)
+        /// <summary>
+        /// The cue that the game keeps in the named field, e.g. "_tadaCue".
+        /// </summary>
+        public static Cue Cue(this Game game, string field)
         {
-            SoundBank soundBank = (SoundBank)typeof(Game).GetField("_soundBank", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-            return soundBank.Cues;
+            return (Cue)typeof(Game).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
         }
 
-        public static bool Playing(this Game game, string cue)
+        public static bool Playing(this Game game, string field)
         {
-            return game.Cues().Any(c => c.Name == cue && c.IsPlaying);
+            return game.Cue(field)?.IsPlaying == true;
         }
     }
 }

@@ -119,10 +119,11 @@ namespace RaceToLand.Tests
             GamePad.SetState(Microsoft.Xna.Framework.PlayerIndex.One, new GamePadState());
             game.Press(Keys.Right);
             Assert.Equal(4, game.CurrentLevel);
-            int bonks = game.Cues().Count(c => c.Name == "bonk");
+            Microsoft.Xna.Framework.Audio.Cue bonk = game.Cue("_bonkCue");
             game.Press(Keys.Enter);
             Assert.Equal(Game.GameStates.LevelChoose, game.GameState);
-            Assert.Equal(bonks + 1, game.Cues().Count(c => c.Name == "bonk"));
+            Assert.NotSame(bonk, game.Cue("_bonkCue"));
+            Assert.True(game.Playing("_bonkCue"));
             Assert.Equal(0, game.TrialLevelOnly.SceneObject.Layer);
 
             game.Press(Keys.Left);

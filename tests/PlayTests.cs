@@ -81,7 +81,7 @@ namespace RaceToLand.Tests
             Host.Collide(lander, Host.Named("Pad"));
             Assert.Equal(40, panel.Score);
             Assert.True(movement.Landed);
-            Assert.True(game.Playing("tada"));
+            Assert.True(game.Playing("_tadaCue"));
 
             Host.Collide(lander, Host.Named("Pad"));
             movement.Landed = false;
@@ -93,7 +93,7 @@ namespace RaceToLand.Tests
             Assert.False(lander.Visible);
             Assert.Equal(950f, movement.Fuel);
             Assert.Equal(1, Explosions());
-            Assert.True(game.Playing("explosion"));
+            Assert.True(game.Playing("_explosion"));
             Assert.Equal(1f, GamePad.Vibration[0].X);
             game.Step(2.1f);
             Assert.True(lander.Visible);
