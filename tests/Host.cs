@@ -160,16 +160,30 @@ namespace RaceToLand.Tests
             Keyboard.KeysDown.Remove(key);
         }
 
+        public static Game AtInstructions(bool clearSaves = true)
+        {
+            Game game = Start(clearSaves);
+            game.Step(3.1f);
+            return game;
+        }
+
         /// <summary>
-        /// From the splash to a running level: pad 1 on the instructions, the difficulty on the
-        /// keyboard, the given pads join, Enter on the chooser.
+        /// Past the splash, pad 1 on the instructions and the difficulty on the keyboard.
+        /// </summary>
+        public static Game AtPlayerJoin(Keys difficulty = Keys.Y)
+        {
+            Game game = AtInstructions();
+            game.Press(0, GamePadActions.A);
+            game.Press(difficulty);
+            return game;
+        }
+
+        /// <summary>
+        /// From the start to a running level: the given pads join, then Enter on the chooser.
         /// </summary>
         public static Game StartLevel(Keys difficulty = Keys.Y, int players = 1)
         {
-            Game game = Start();
-            game.Step(3.1f);
-            game.Press(0, GamePadActions.A);
-            game.Press(difficulty);
+            Game game = AtPlayerJoin(difficulty);
             for (int i = 0; i < players; i++)
             {
                 game.Press(i, GamePadActions.A);

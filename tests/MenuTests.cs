@@ -1,10 +1,7 @@
 using System.Linq;
 using System.Reflection;
-using GarageGames.Torque.Core;
-using GarageGames.Torque.Materials;
 using GarageGames.Torque.Sim;
 using GarageGames.Torque.T2D;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -12,29 +9,22 @@ namespace RaceToLand.Tests
 {
     public class MenuTests
     {
-        private static Game AtInstructions()
-        {
-            Game game = Host.Start();
-            game.Step(3.1f);
-            return game;
-        }
-
         [Fact]
         public void InstructionsPadAChoosesStorageAndBExitsToPurchase()
         {
-            Game game = AtInstructions();
+            Game game = Host.AtInstructions();
 
             // The keyboard is not bound on this screen, and a held A does nothing until released.
             game.Press(Keys.A);
-            Microsoft.Xna.Framework.Input.GamePad.SetState(Microsoft.Xna.Framework.PlayerIndex.Two, new GamePadState { Buttons = (int)GamePadActions.A });
+            GamePad.SetState(Microsoft.Xna.Framework.PlayerIndex.Two, new GamePadState { Buttons = (int)GamePadActions.A });
             game.Tick();
             Assert.Equal(Game.GameStates.Instructions, game.GameState);
-            Microsoft.Xna.Framework.Input.GamePad.SetState(Microsoft.Xna.Framework.PlayerIndex.Two, new GamePadState());
+            GamePad.SetState(Microsoft.Xna.Framework.PlayerIndex.Two, new GamePadState());
             game.Tick();
             Assert.Equal(Game.GameStates.Difficulty, game.GameState);
             Assert.NotNull(typeof(Game).GetField("_storageDevice", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game));
 
-            game = AtInstructions();
+            game = Host.AtInstructions();
             game.Press(0, GamePadActions.B);
             Assert.Equal(Game.GameStates.Exiting, game.GameState);
             Assert.NotNull(game.TrialNag);
@@ -44,7 +34,7 @@ namespace RaceToLand.Tests
         [Fact]
         public void DifficultyButtonsAndKeysChooseAndEscapeGoesBack()
         {
-            Game game = AtInstructions();
+            Game game = Host.AtInstructions();
             game.Press(0, GamePadActions.A);
 
             game.Press(Keys.A);
@@ -69,9 +59,7 @@ namespace RaceToLand.Tests
         [Fact]
         public void PlayerJoinSlotsJoinLeaveAndStart()
         {
-            Game game = AtInstructions();
-            game.Press(0, GamePadActions.A);
-            game.Press(Keys.Y);
+            Game game = Host.AtPlayerJoin();
 
             game.Press(Keys.Enter);
             Assert.Equal(Game.GameStates.PlayerJoin, game.GameState);
@@ -98,9 +86,7 @@ namespace RaceToLand.Tests
         [Fact]
         public void LevelChooserStepsWithWrapAndStartsOnlyTrialLevels()
         {
-            Game game = AtInstructions();
-            game.Press(0, GamePadActions.A);
-            game.Press(Keys.Y);
+            Game game = Host.AtPlayerJoin();
             game.Press(0, GamePadActions.A);
             game.Press(Keys.Enter);
             T2DStaticSprite chooser = (T2DStaticSprite)Host.Find<LevelChooserComponent>().Owner;

@@ -74,10 +74,7 @@ namespace RaceToLand.Tests
         [Fact]
         public void TrialWrapsToLevelOneAfterThree()
         {
-            Game game = Host.Start();
-            game.Step(3.1f);
-            game.Press(0, GamePadActions.A);
-            game.Press(Keys.Y);
+            Game game = Host.AtPlayerJoin();
             game.Press(0, GamePadActions.A);
             game.Press(Keys.Enter);
             game.Press(Keys.Right);
@@ -130,9 +127,8 @@ namespace RaceToLand.Tests
 
         private static Game BoughtAtInstructions(bool clearSaves = true)
         {
-            Game game = Host.Start(clearSaves);
+            Game game = Host.AtInstructions(clearSaves);
             Guide.Bought = true;
-            game.Step(3.1f);
             return game;
         }
 

@@ -24,10 +24,7 @@ namespace RaceToLand.Tests
             Assert.Equal(31, Host.Named("Nag").Layer);
             Assert.DoesNotContain(Host.Texts(), t => t.Text.StartsWith("To purchase") && t.Visible);
 
-            game = Host.Start();
-            game.Step(3.1f);
-            game.Press(0, GamePadActions.A);
-            game.Press(Keys.Y);
+            game = Host.AtPlayerJoin();
             game.Press(Keys.X);
             Assert.Equal(Game.GameStates.PlayerJoin, game.GameState);
             game.Press(0, GamePadActions.A);
@@ -44,8 +41,7 @@ namespace RaceToLand.Tests
         [Fact]
         public void PurchaseScreenAsksToSignInThenSavesAndExits()
         {
-            Game game = Host.Start();
-            game.Step(3.1f);
+            Game game = Host.AtInstructions();
             game.Press(0, GamePadActions.B);
             game.Press(3, GamePadActions.X);
             Assert.Equal(SignInCaption, game.TrialNag.Caption);
@@ -67,10 +63,7 @@ namespace RaceToLand.Tests
             Assert.Equal("P1", game.GetPlayerName(0));
             Assert.Equal("P1", game.GetPlayerDataComponent(0).PlayerName);
 
-            game = Host.Start();
-            game.Step(3.1f);
-            game.Press(0, GamePadActions.A);
-            game.Press(Keys.Y);
+            game = Host.AtPlayerJoin();
             game.Press(0, GamePadActions.A);
             SignedInGamer.SignIn(PlayerIndex.One, "Ace");
             Assert.Equal("", game.GetPlayerName(0));
@@ -105,8 +98,7 @@ namespace RaceToLand.Tests
         [Fact]
         public void Text2DShowsItsTextCentredOnItsOwner()
         {
-            Game game = Host.Start();
-            game.Step(3.1f);
+            Game game = Host.AtInstructions();
             Text2DComponent label = new Text2DComponent { Text = "Hello" };
             Host.Add(new T2DSceneObject { Position = new Vector2(10, 0), Size = new Vector2(4, 4) }, label);
 
