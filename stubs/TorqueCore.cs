@@ -186,10 +186,6 @@ namespace GarageGames.Torque.Core
 
         public void Register(TorqueObject obj)
         {
-            if (obj.RegisterId != 0)
-            {
-                return;
-            }
             obj.RegisterId = _nextId++;
             _objects.Add(obj);
             if (!obj.IsTemplate)
@@ -291,11 +287,7 @@ namespace GarageGames.Torque.Sim
         {
             foreach (KeyValuePair<TorqueObject, ITickObject> callback in _callbacks.ToArray())
             {
-                // A callback dropped by an earlier one in this step is skipped.
-                if (_callbacks.Contains(callback))
-                {
-                    callback.Value.ProcessTick(PlayerManager.Instance.GetMove(callback.Key), dt);
-                }
+                callback.Value.ProcessTick(PlayerManager.Instance.GetMove(callback.Key), dt);
             }
         }
     }
@@ -511,7 +503,7 @@ namespace GarageGames.Torque.Sim
 
         internal Move GetMove(TorqueObject obj)
         {
-            return _players.FirstOrDefault(p => p.ControlObject != null && p.ControlObject == obj)?.Move;
+            return _players.FirstOrDefault(p => p.ControlObject == obj)?.Move;
         }
     }
 }

@@ -97,9 +97,8 @@ namespace GarageGames.Torque.GUI
             get { return _folder; }
             set
             {
-                _folder?.Children.Remove(this);
                 _folder = value;
-                _folder?.Children.Add(this);
+                _folder.Children.Add(this);
             }
         }
 

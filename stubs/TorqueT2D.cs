@@ -1,7 +1,6 @@
 // Stand-in for the 2D engine's GarageGames.Torque.T2D: scene objects, physics values, mounting and the collision signatures. Written from what src/ calls; nothing is drawn and no collision is detected.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using GarageGames.Torque.Core;
 using GarageGames.Torque.Materials;
 
@@ -57,7 +56,7 @@ namespace GarageGames.Torque.T2D
 
         public void GetMountedObjects(string name, List<T2DSceneObject> list)
         {
-            list.AddRange(_mountedObjects.Where(m => name.Length == 0 || m.Name == name));
+            list.AddRange(_mountedObjects);
         }
 
         internal override void CopyTo(TorqueObject clone)
