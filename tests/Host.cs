@@ -33,7 +33,14 @@ namespace RaceToLand.Tests
         public const string HighScores = @"data\levels\levelHighScores.txscene";
         public const string Purchase = @"data\levels\levelTrialPurchase.txscene";
 
-        public static readonly string SaveFile = Path.Combine(AppContext.BaseDirectory, "Storage", "LanderMania", "HighScoreData.sav");
+        /// <summary>
+        /// The saved score files in the storage containers beside the test program.
+        /// </summary>
+        public static IEnumerable<string> SaveFiles()
+        {
+            string storage = Path.Combine(AppContext.BaseDirectory, "Storage");
+            return Directory.Exists(storage) ? Directory.GetFiles(storage, "HighScoreData.sav", SearchOption.AllDirectories) : new string[0];
+        }
 
         public static Game Start(bool clearSaves = true)
         {
@@ -44,9 +51,12 @@ namespace RaceToLand.Tests
             {
                 GamePad.SetState((PlayerIndex)i, new GamePadState());
             }
-            if (clearSaves && File.Exists(SaveFile))
+            if (clearSaves)
             {
-                File.Delete(SaveFile);
+                foreach (string file in SaveFiles())
+                {
+                    File.Delete(file);
+                }
             }
 
             Game game = new Game();

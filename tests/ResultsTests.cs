@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using GarageGames.Torque.Sim;
@@ -141,7 +142,7 @@ namespace RaceToLand.Tests
             game.Press(0, GamePadActions.Start);
             game.Press(0, GamePadActions.B);
             Assert.True(game.IsExiting);
-            Assert.True(File.Exists(Host.SaveFile));
+            Assert.Single(Host.SaveFiles());
 
             game = BoughtAtInstructions(false);
             Assert.Empty(game.HighScores);
@@ -154,12 +155,13 @@ namespace RaceToLand.Tests
         [Fact]
         public void EmptySaveKeepsTheTableAndNoDeviceExitsQuietly()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Host.SaveFile));
-            using (BinaryWriter writer = new BinaryWriter(File.Create(Host.SaveFile)))
-            {
-                writer.Write(0);
-            }
-            Game game = BoughtAtInstructions(false);
+            Game game = BoughtAtInstructions();
+            game.Press(0, GamePadActions.A);
+            game.Press(0, GamePadActions.Start);
+            game.Press(0, GamePadActions.B);
+            Assert.Equal(0, BitConverter.ToInt32(File.ReadAllBytes(Host.SaveFiles().Single())));
+
+            game = BoughtAtInstructions(false);
             game.SetNewScore(new PlayerScore(0, 10, "Kept"));
             game.Press(0, GamePadActions.A);
             Assert.Equal("Kept", game.HighScores.Single().Name);
