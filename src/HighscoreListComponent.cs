@@ -125,6 +125,11 @@ namespace RaceToLand
 
         protected override void _OnUnregister()
         {
+            for (int i = 0; i < 4; i++)
+            {
+                PlayerManager.Instance.GetPlayer(i).InputMap = null;
+            }
+
             base._OnUnregister();
         }
 

@@ -124,6 +124,14 @@ namespace RaceToLand.Tests
             game.Press(Keys.B);
             Assert.Equal(Game.GameStates.Running, game.GameState);
             Assert.Equal(2, game.CurrentLevel);
+
+            T2DSceneObject lander = Host.Lander(0);
+            game.Press(1, GamePadActions.A);
+            Assert.Same(lander, Host.Lander(0));
+            game.Press(Keys.Escape);
+            game.Press(Keys.B);
+            Assert.Equal(Game.GameStates.LevelChoose, game.GameState);
+            Assert.Equal(2, game.CurrentLevel);
         }
 
         private static Game BoughtAtInstructions(bool clearSaves = true)
