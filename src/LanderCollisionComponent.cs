@@ -62,10 +62,8 @@ namespace RaceToLand
                     // now put this within the range of 0 - 180 again
                     rotation = (float)System.Math.Abs(180 - rotation);
 
-                    // Compares signed velocities, so any negative speed passes the safe speed
-                    // check.
-                    if ((us.Physics.VelocityX < move.SafeSpeedX && 
-                            us.Physics.VelocityY < move.SafeSpeedY) && (rotation < move.SafeAngleDifference))
+                    if ((System.Math.Abs(us.Physics.VelocityX) < move.SafeSpeedX && 
+                            System.Math.Abs(us.Physics.VelocityY) < move.SafeSpeedY) && (rotation < move.SafeAngleDifference))
                     {
                         //offset position to center x == center 
                         Vector2 pos = new Vector2(us.Position.X + 1000, us.Position.Y + 1000);

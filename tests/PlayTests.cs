@@ -115,9 +115,12 @@ namespace RaceToLand.Tests
             Over(lander, 0);
             lander.Rotation = 10f;
             Host.Collide(lander, Host.Named("Pad"));
+            Over(lander, 0);
+            lander.Physics.VelocityX = -2f;
+            Host.Collide(lander, Host.Named("Pad"));
 
-            Assert.Equal(850f, movement.Fuel);
-            Assert.Equal(3, Explosions());
+            Assert.Equal(800f, movement.Fuel);
+            Assert.Equal(4, Explosions());
             Assert.Equal(0, game.GetPlayerDataComponent(0).Score);
             Assert.Equal(Game.GameStates.Running, game.GameState);
         }
