@@ -129,6 +129,12 @@ namespace RaceToLand
             {
                 PlayerManager.Instance.GetPlayer(i).InputMap = null;
             }
+            for (int i = 0; _levels != null && i < _levels.Length; i++)
+            {
+                _levels[i].Folder = null;
+                _names[i].Folder = null;
+                _scores[i].Folder = null;
+            }
 
             base._OnUnregister();
         }

@@ -112,6 +112,7 @@ namespace RaceToLand
 
         protected override void _OnUnregister()
         {
+            _text.Folder = null;
             base._OnUnregister();
         }
 

@@ -100,6 +100,7 @@ namespace RaceToLand
         protected override void _OnUnregister()
         {
             Game.Instance.PauseMenu = null;
+            _text.Folder = null;
 
             base._OnUnregister();
         }

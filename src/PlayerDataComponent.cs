@@ -220,6 +220,7 @@ namespace RaceToLand
             // Clears the slot under the same index so the game stops reaching this component after
             // unregister.
             Game.Instance.SetPlayerDataComponent(_playerIndex, null);
+            _dataBackground.Folder = null;
             base._OnUnregister();
         }
 

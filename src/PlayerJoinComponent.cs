@@ -138,6 +138,7 @@ namespace RaceToLand
             Game.Instance.SetPlayerJoinComponent(_playerIndex, null);
 
             PlayerManager.Instance.GetPlayer(_playerIndex).InputMap = null;
+            _text.Folder = null;
         }
 
         protected override void _RegisterInterfaces(TorqueObject owner)

@@ -203,6 +203,7 @@ namespace RaceToLand
             // index loses its input too.
             PlayerManager.Instance.GetPlayer(_playerIndex).InputMap = null;
             PlayerManager.Instance.GetPlayer(_playerIndex).ControlObject = null;
+            _text.Folder = null;
 
             base._OnUnregister();
         }

@@ -112,8 +112,7 @@ namespace RaceToLand
 
         protected override void _OnUnregister()
         {
-            // The GUI text is not removed here and stays in the scene view after the component is
-            // gone.
+            _text.Folder = null;
             base._OnUnregister();
         }
 

@@ -128,6 +128,7 @@ namespace RaceToLand
         protected override void _OnUnregister()
         {
             Game.Instance.TrialNag = null;
+            _text.Folder = null;
 
             base._OnUnregister();
         }

@@ -90,15 +90,16 @@ namespace GarageGames.Torque.GUI
         public bool Visible { get; set; } = true;
 
         /// <summary>
-        /// The parent control.
+        /// The parent control; null takes the control out of its parent.
         /// </summary>
         public GUIControl Folder
         {
             get { return _folder; }
             set
             {
+                _folder?.Children.Remove(this);
                 _folder = value;
-                _folder.Children.Add(this);
+                _folder?.Children.Add(this);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using GarageGames.Torque.GUI;
 using GarageGames.Torque.Sim;
 using GarageGames.Torque.T2D;
 using Microsoft.Xna.Framework.Input;
@@ -73,8 +74,10 @@ namespace RaceToLand.Tests
 
             game.Press(Keys.A);
             Assert.Equal(new[] { "P1", "P2", "P3", "P4" }, Enumerable.Range(0, 4).Select(game.GetPlayerName));
+            GUISceneview view = GUICanvas.Instance.FindObject<GUISceneview>(true);
             game.Press(Keys.Enter);
             Assert.Equal(Game.GameStates.LevelChoose, game.GameState);
+            Assert.Empty(view.Children);
 
             game.Press(Keys.Escape);
             Assert.Equal(Game.GameStates.PlayerJoin, game.GameState);
@@ -114,8 +117,10 @@ namespace RaceToLand.Tests
 
             game.Press(Keys.Left);
             Assert.Equal(31, game.TrialLevelOnly.SceneObject.Layer);
+            GUISceneview view = GUICanvas.Instance.FindObject<GUISceneview>(true);
             game.Press(Keys.Enter);
             Assert.Equal(Game.GameStates.Running, game.GameState);
+            Assert.Empty(view.Children);
             Assert.NotNull(Host.Lander(0));
             Assert.Null(Host.Lander(1));
         }

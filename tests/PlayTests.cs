@@ -162,6 +162,9 @@ namespace RaceToLand.Tests
             game.Step(0.2f);
             Assert.Equal("Fuel 99", fuel.Text);
             Assert.Equal(Color.Red, ((GUITextStyle)fuel.Style).TextColor[CustomColor.Default]);
+
+            TorqueObjectDatabase.Instance.Unregister(game.GetPlayerDataComponent(0).Owner);
+            Assert.DoesNotContain(Host.Texts(), t => t.Text == "P1" || t == fuel);
         }
 
         [Fact]
@@ -183,9 +186,11 @@ namespace RaceToLand.Tests
             Assert.Equal(31, Host.Named("Pause").Layer);
             Assert.Equal(new Vector2(1f, 2f), lander.Physics.Velocity);
 
+            GUISceneview level = GUICanvas.Instance.FindObject<GUISceneview>(true);
             game.Press(0, GamePadActions.Start);
             game.Press(0, GamePadActions.B);
             Assert.Equal(Game.GameStates.LevelChoose, game.GameState);
+            Assert.Empty(level.Children);
         }
 
         [Fact]

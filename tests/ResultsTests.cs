@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using GarageGames.Torque.Core;
+using GarageGames.Torque.GUI;
 using GarageGames.Torque.Sim;
 using GarageGames.Torque.T2D;
 using Microsoft.Xna.Framework.GamerServices;
@@ -114,8 +116,10 @@ namespace RaceToLand.Tests
             Assert.Equal(Game.GameStates.HighScores, game.GameState);
             Assert.Equal(new[] { "Level 1", "P1", "40" }, Host.Texts().Select(t => t.Text));
 
+            GUISceneview view = GUICanvas.Instance.FindObject<GUISceneview>(true);
             game.Press(Keys.A);
             Assert.Equal(Game.GameStates.Running, game.GameState);
+            Assert.Empty(view.Children);
             Assert.Equal(2, game.CurrentLevel);
 
             EndLevel(game);

@@ -1,4 +1,5 @@
 using System.Linq;
+using GarageGames.Torque.Core;
 using GarageGames.Torque.GUI;
 using GarageGames.Torque.Sim;
 using GarageGames.Torque.T2D;
@@ -108,6 +109,9 @@ namespace RaceToLand.Tests
             label.Text = "Hi";
             Assert.Equal(new Vector2(480 - 11, 300 - 11), text.Position);
             Assert.Same(GUICanvas.Instance.FindObject<GUISceneview>(true), text.Folder);
+
+            TorqueObjectDatabase.Instance.Unregister(label.Owner);
+            Assert.Empty(Host.Texts());
         }
     }
 }
