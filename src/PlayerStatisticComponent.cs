@@ -140,6 +140,12 @@ namespace RaceToLand
         {
             base.CopyTo(obj);
 
+            PlayerStatisticComponent statisticObj = (PlayerStatisticComponent)obj;
+            statisticObj.PositionNumber = PositionNumber;
+            statisticObj.PositionText = PositionText;
+            statisticObj.PlayerIndex = PlayerIndex;
+            statisticObj.PlayerName = PlayerName;
+            statisticObj.Points = Points;
         }
 
         protected void _UpdateText()
@@ -153,8 +159,8 @@ namespace RaceToLand
                 Vector2 pos = SceneObject.Position;
                 pos.X -= SceneObject.Size.X / 2;
                 pos = Game.Instance.ObjectToGUI(pos);
-                // Text reads like "1st Place : Name - Points: 3"; it only refreshes when
-                // PlayerName or Points is set, not when PositionText changes.
+                // Text reads like "1st Place : Name - Points: 3"; it refreshes at registration and
+                // when PlayerName or Points is set, not when PositionText changes.
                 _text.Text = PositionText + " : " + PlayerName + " - Points: " + Points.ToString();
                 
                 _text.Position = new Vector2(pos.X, pos.Y - _text.Size.Y / 2);
@@ -183,6 +189,7 @@ namespace RaceToLand
             _text.Style = _style;
             _text.Visible = true;
             _text.Folder = sceneview;
+            _UpdateText();
 
             // Taking the control object and input map here replaces any map already set for this
             // player index, including one from PlayerJoinComponent.

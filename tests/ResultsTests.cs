@@ -53,6 +53,16 @@ namespace RaceToLand.Tests
             Assert.Equal(2, Host.Texts().Count(t => t.Visible));
             Assert.Equal(new[] { "P2", "P1" }, game.HighScores.Select(h => h.Name));
             Assert.Equal("1", game.HighScores[0].Level);
+
+            T2DSceneObject template = new T2DSceneObject { IsTemplate = true };
+            template.Components.AddComponent(new PlayerStatisticComponent { PositionText = "Extra", PlayerIndex = 3, PlayerName = "Ace", Points = 5 });
+            TorqueObjectDatabase.Instance.Register(template);
+            T2DSceneObject clone = (T2DSceneObject)template.Clone();
+            TorqueObjectDatabase.Instance.Register(clone);
+            Assert.Contains(Host.Texts(), t => t.Text == "Extra : Ace - Points: 5");
+            Assert.Same(clone.Components.FindComponent<PlayerStatisticComponent>(), game.GetPlayerStatisticsComponents[3]);
+            TorqueObjectDatabase.Instance.Unregister(clone);
+            Assert.DoesNotContain(Host.Texts(), t => t.Text.StartsWith("Extra"));
         }
 
         [Fact]
