@@ -46,7 +46,7 @@ namespace RaceToLand
             // A landed lander ignores all further contacts until something clears Landed.
             if (move.Landed)
                 return;
-            bool octopusendedthegame = false;
+            bool crashed = false;
 
             // If we bumped into something other than our own Lander type
             if (!((them.ObjectType.Bits & _landerType.Bits) == _landerType.Bits))
@@ -58,9 +58,9 @@ namespace RaceToLand
                     //180 is pointing straight down at the block
                     //we want to see the abssolute value of the relative value of the range 0 - 180
                     //this is so any compensation below 180 toward 0 - is inverted to deviation 160 - 180 build toward 180
-                    float rotation = (float)System.Math.Abs(us.Rotation - 180);
+                    float rotation = System.Math.Abs(us.Rotation - 180);
                     // now put this within the range of 0 - 180 again
-                    rotation = (float)System.Math.Abs(180 - rotation);
+                    rotation = System.Math.Abs(180 - rotation);
 
                     if ((System.Math.Abs(us.Physics.VelocityX) < move.SafeSpeedX && 
                             System.Math.Abs(us.Physics.VelocityY) < move.SafeSpeedY) && (rotation < move.SafeAngleDifference))
@@ -97,20 +97,20 @@ namespace RaceToLand
                         }
                         else
                         {
-                            octopusendedthegame = true;
+                            crashed = true;
                         }
                    }
                     else
                     {
-                        octopusendedthegame = true;
+                        crashed = true;
                     }
                 }
                 else if ((them.ObjectType.Bits & _planetType.Bits) == _planetType.Bits) 
                 {
-                    octopusendedthegame = true;
+                    crashed = true;
                 }
 
-                if(octopusendedthegame)
+                if(crashed)
                 {
                     // Full-strength rumble on the left motor for this player's pad.
                     GamePad.SetVibration((PlayerIndex)move.PlayerNumber, 1f, 0f);
