@@ -58,9 +58,9 @@ namespace RaceToLand
                 // the last one found wins.
                 if (_playerSymbol == null)
                 {
-                    List<T2DSceneObject> mounedObjects = new List<T2DSceneObject>();
-                    SceneObject.GetMountedObjects("", mounedObjects);
-                    foreach (T2DSceneObject mountObject in mounedObjects)
+                    List<T2DSceneObject> mountedObjects = new List<T2DSceneObject>();
+                    SceneObject.GetMountedObjects("", mountedObjects);
+                    foreach (T2DSceneObject mountObject in mountedObjects)
                     {
                         // The type is matched by exact name, so subclasses of T2DAnimatedSprite
                         // are not picked.
@@ -158,7 +158,6 @@ namespace RaceToLand
             if (SceneObject != null && _dataBackground != null)
             {
                 Vector2 playerPos = Game.Instance.ObjectToGUI(SceneObject.Position - SceneObject.Size / 2f);
-                Vector2 playerSize = Game.Instance.ObjectToGUI(SceneObject.Position + SceneObject.Size / 2f);
                 _dataBackground.Position = playerPos;
             }
         }
@@ -173,7 +172,7 @@ namespace RaceToLand
 
             // Both corners are mapped to GUI space, so the panel size is their difference.
             Vector2 playerPos = Game.Instance.ObjectToGUI(SceneObject.Position - SceneObject.Size / 2f);
-            Vector2 playerSize = Game.Instance.ObjectToGUI(SceneObject.Position + SceneObject.Size / 2f);
+            Vector2 playerEndPos = Game.Instance.ObjectToGUI(SceneObject.Position + SceneObject.Size / 2f);
             GUISceneview gui = GUICanvas.Instance.FindObject<GUISceneview>(true);
             GUIBitmapStyle dataBackgroundStyle = new GUIBitmapStyle();
             dataBackgroundStyle.HasBorder = false;
@@ -181,7 +180,7 @@ namespace RaceToLand
             _dataBackground.Style = dataBackgroundStyle;
             _dataBackground.Bitmap = @"data\images\PlayerDataBackground";
             _dataBackground.Position = playerPos;
-            _dataBackground.Size = playerSize - playerPos;
+            _dataBackground.Size = playerEndPos - playerPos;
             _dataBackground.Visible = true;
             _dataBackground.Folder = gui;
             Vector2 textPos = new Vector2(5, 5);

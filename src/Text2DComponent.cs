@@ -43,7 +43,6 @@ namespace RaceToLand
                 if (_text != null)
                 {
                     Vector2 pos = Game.Instance.ObjectToGUI(SceneObject.Position);
-                    Vector2 size = Game.Instance.ObjectToGUI(SceneObject.Size);
 
                     _text.Text = _textValue;
 
@@ -91,7 +90,6 @@ namespace RaceToLand
                 return false;
 
             Vector2 pos = Game.Instance.ObjectToGUI(SceneObject.Position);
-            Vector2 size = Game.Instance.ObjectToGUI(SceneObject.Size);
             GUISceneview sceneview = GUICanvas.Instance.FindObject<GUISceneview>(true);
 
             _style = new GUITextStyle();
