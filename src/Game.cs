@@ -106,7 +106,7 @@ namespace RaceToLand
 
         #region Player Vars
 
-        private Vector2 _guiOffset = new Vector2(0f, 0f);
+        private Vector2 _guiScale = new Vector2(0f, 0f);
 
         private float[] _playerCurrentTimer = new float[4];
         private float[] _playerRestartTimer = new float[4];
@@ -479,7 +479,7 @@ namespace RaceToLand
                 }
                 else if (_currentLevel > MaxLevelNumber)
                 {
-                    _currentLevel = 1;
+                    _currentLevel = MinLevelNumber;
                 }
 
                 // On the high score and statistics screens a trial caps the level at 3. The
@@ -711,18 +711,18 @@ namespace RaceToLand
         /// </summary>
         public Vector2 ObjectToGUI(Vector2 vector)
         {
-            // The scale is computed once and cached; a zero offset marks it as not computed yet,
+            // The scale is computed once and cached; a zero scale marks it as not computed yet,
             // so later canvas resizes are not picked up.
-            if (_guiOffset.X == 0f && _guiOffset.Y == 0f )
+            if (_guiScale.X == 0f && _guiScale.Y == 0f )
             {
-                _guiOffset.X = GUICanvas.Instance.Bounds.Width / 100f;
-                _guiOffset.Y = GUICanvas.Instance.Bounds.Height / 75f;
+                _guiScale.X = GUICanvas.Instance.Bounds.Width / 100f;
+                _guiScale.Y = GUICanvas.Instance.Bounds.Height / 75f;
             }
 
             vector.X += 50;
             vector.Y += 37.5f;
-            vector.X *= _guiOffset.X;
-            vector.Y *= _guiOffset.Y;
+            vector.X *= _guiScale.X;
+            vector.Y *= _guiScale.Y;
 
             return vector;
         }
@@ -1230,7 +1230,7 @@ namespace RaceToLand
                 {
                     // Adds the millisecond part of the frame time, which is enough at normal frame
                     // lengths.
-                    _checkForPlayersDoneTimer += (int)gameTime.ElapsedGameTime.Milliseconds;
+                    _checkForPlayersDoneTimer += gameTime.ElapsedGameTime.Milliseconds;
                 }
 
             }
