@@ -78,7 +78,7 @@ namespace RaceToLand
 
             _style = new GUITextStyle();
             _style.FontType = "arial18";
-            _style.TextColor[0] = Color.Yellow;
+            _style.TextColor[CustomColor.ColorBase] = Color.Yellow;
             _style.SizeToText = true;
 
             _text = new GUIText();

@@ -182,7 +182,7 @@ namespace RaceToLand
 
             _style = new GUITextStyle();
             _style.FontType = "arial22";
-            _style.TextColor[0] = Color.Yellow;
+            _style.TextColor[CustomColor.ColorBase] = Color.Yellow;
             _style.SizeToText = true;
 
             _text = new GUIText();
