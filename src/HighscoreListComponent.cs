@@ -21,8 +21,8 @@ namespace RaceToLand
         /// Device button codes passed to InputMap.BindAction for the gamepad; the keyboard binds
         /// Keys.A and Keys.B instead.
         /// </summary>
-        private const int GamePadButtonA = 1024;
-        private const int GamePadButtonB = 2048;
+        private const int GamePadButtonA = (int)GamePadActions.A;
+        private const int GamePadButtonB = (int)GamePadActions.B;
 
         /// <summary>
         /// Hold the previous pressed state so an action fires once, on release, not every frame the
