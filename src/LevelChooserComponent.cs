@@ -333,36 +333,36 @@ namespace RaceToLand
                 PlayerManager.Instance.GetPlayer(playerIndex).ControlObject = player;
             }
 
-            // Create an input map for the platformer
-            InputMap platformerMap = new InputMap();
+            // Create an input map for the player
+            InputMap inputMap = new InputMap();
 
             // Setup gamepad input if device is connected
             int gamePadIndex = InputManager.Instance.FindDevice(gamePad);
             if (gamePadIndex >= 0)
             {
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonA, _OnAButton);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonB, _OnBButton);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonLB, _OnLeft);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonRB, _OnRight);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonDpadLeft, _OnLeft);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonDpadRight, _OnRight);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonA, _OnAButton);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonB, _OnBButton);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonLB, _OnLeft);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonRB, _OnRight);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonDpadLeft, _OnLeft);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonDpadRight, _OnRight);
                 // The left stick is bound in addition to the buttons and dpad, so pressing two of
                 // them at once steps the level twice.
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.AxisOneLeft, _OnLeft);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.AxisOneRight, _OnRight);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.AxisOneLeft, _OnLeft);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.AxisOneRight, _OnRight);
                 switch (playerIndex)
                 {
                     case 0:
-                        platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer1);
+                        inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer1);
                         break;
                     case 1:
-                        platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer2);
+                        inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer2);
                         break;
                     case 2:
-                        platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer3);
+                        inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer3);
                         break;
                     case 3:
-                        platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer4);
+                        inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonX, _OnXButtonPlayer4);
                         break;
 
                 }
@@ -374,30 +374,30 @@ namespace RaceToLand
             int keyboardIndex = InputManager.Instance.FindDevice(keyboard);
             if (keyboardIndex >= 0)
             {
-                platformerMap.BindAction(keyboardIndex, (int)Keys.Enter, _OnAButton);
-                platformerMap.BindAction(keyboardIndex, (int)Keys.Escape, _OnBButton);
-                platformerMap.BindAction(keyboardIndex, (int)Keys.Left, _OnLeft);
-                platformerMap.BindAction(keyboardIndex, (int)Keys.Right, _OnRight);
+                inputMap.BindAction(keyboardIndex, (int)Keys.Enter, _OnAButton);
+                inputMap.BindAction(keyboardIndex, (int)Keys.Escape, _OnBButton);
+                inputMap.BindAction(keyboardIndex, (int)Keys.Left, _OnLeft);
+                inputMap.BindAction(keyboardIndex, (int)Keys.Right, _OnRight);
                 switch (playerIndex)
                 {
                     case 0:
-                        platformerMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer1);
+                        inputMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer1);
                         break;
                     case 1:
-                        platformerMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer2);
+                        inputMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer2);
                         break;
                     case 2:
-                        platformerMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer3);
+                        inputMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer3);
                         break;
                     case 3:
-                        platformerMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer4);
+                        inputMap.BindAction(keyboardIndex, (int)Keys.X, _OnXButtonPlayer4);
                         break;
 
                 }
                             }
 
             // Register the player's input map
-            PlayerManager.Instance.GetPlayer(playerIndex).InputMap = platformerMap;
+            PlayerManager.Instance.GetPlayer(playerIndex).InputMap = inputMap;
         }
     }
 }

@@ -549,40 +549,40 @@ namespace RaceToLand
             // This is the player that the new input map will affect
             PlayerManager.Instance.GetPlayer(playerIndex).ControlObject = player;
 
-            // Create an input map for the platformer
-            InputMap platformerMap = new InputMap();
+            // Create an input map for the player
+            InputMap inputMap = new InputMap();
 
             // Setup gamepad input if device is connected
             int gamePadIndex = InputManager.Instance.FindDevice(gamePad);
             if (gamePadIndex >= 0)
             {
-                platformerMap.BindMove(gamePadIndex, (int)InputEvent.AxisOneX, MoveMapTypes.XAxis, 0);
-                platformerMap.BindMove(gamePadIndex, (int)InputEvent.AxisTwoX, MoveMapTypes.XAxis, 0);
-                platformerMap.BindMove(gamePadIndex, (int)InputEvent.AxisOneY, MoveMapTypes.YAxis, 0);
-                platformerMap.BindMove(gamePadIndex, (int)InputEvent.AxisTwoY, MoveMapTypes.YAxis, 0);
+                inputMap.BindMove(gamePadIndex, (int)InputEvent.AxisOneX, MoveMapTypes.XAxis, 0);
+                inputMap.BindMove(gamePadIndex, (int)InputEvent.AxisTwoX, MoveMapTypes.XAxis, 0);
+                inputMap.BindMove(gamePadIndex, (int)InputEvent.AxisOneY, MoveMapTypes.YAxis, 0);
+                inputMap.BindMove(gamePadIndex, (int)InputEvent.AxisTwoY, MoveMapTypes.YAxis, 0);
 
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonA, _OnAButton);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonB, _OnBButton);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonStart, _OnStartButton);
-                platformerMap.BindAction(gamePadIndex, (int)InputEvent.ButtonBack, _OnBackButton);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonA, _OnAButton);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonB, _OnBButton);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonStart, _OnStartButton);
+                inputMap.BindAction(gamePadIndex, (int)InputEvent.ButtonBack, _OnBackButton);
             }
 
             // Setup keyboard input if device is connected
             int keyboardIndex = InputManager.Instance.FindDevice(keyboard);
             if (keyboardIndex >= 0)
             {
-                platformerMap.BindMove(keyboardIndex, (int)Keys.Right, MoveMapTypes.XAxisPos, 0);
-                platformerMap.BindMove(keyboardIndex, (int)Keys.Left, MoveMapTypes.XAxisNeg, 0);
-                platformerMap.BindMove(keyboardIndex, (int)Keys.Up, MoveMapTypes.YAxisPos, 0);
-                platformerMap.BindMove(keyboardIndex, (int)Keys.Down, MoveMapTypes.YAxisNeg, 0);
+                inputMap.BindMove(keyboardIndex, (int)Keys.Right, MoveMapTypes.XAxisPos, 0);
+                inputMap.BindMove(keyboardIndex, (int)Keys.Left, MoveMapTypes.XAxisNeg, 0);
+                inputMap.BindMove(keyboardIndex, (int)Keys.Up, MoveMapTypes.YAxisPos, 0);
+                inputMap.BindMove(keyboardIndex, (int)Keys.Down, MoveMapTypes.YAxisNeg, 0);
 
-                platformerMap.BindAction(keyboardIndex, (int)Keys.A, _OnAButton);
-                platformerMap.BindAction(keyboardIndex, (int)Keys.B, _OnBButton);
-                platformerMap.BindAction(keyboardIndex, (int)Keys.Escape, _OnStartButton);
+                inputMap.BindAction(keyboardIndex, (int)Keys.A, _OnAButton);
+                inputMap.BindAction(keyboardIndex, (int)Keys.B, _OnBButton);
+                inputMap.BindAction(keyboardIndex, (int)Keys.Escape, _OnStartButton);
             }
 
             // Register the player's input map
-            PlayerManager.Instance.GetPlayer(playerIndex).InputMap = platformerMap;
+            PlayerManager.Instance.GetPlayer(playerIndex).InputMap = inputMap;
         }
     }
 }
